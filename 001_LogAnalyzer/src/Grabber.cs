@@ -68,7 +68,11 @@ namespace LogAnalyzer.Grabbers
         Unicode,
         UTF32,
         UTF7,
-        UTF8
+        UTF8,
+        /// <summary>
+        /// The system's default encoding.
+        /// </summary>
+        Default
     }
 
     #endregion

@@ -394,9 +394,9 @@ namespace LogAnalyzer.Controls
                         File.Delete(dlg.FileName);
                     using (StreamWriter writter = new StreamWriter(new FileStream(dlg.FileName, FileMode.CreateNew)))
                     {
-                        // Line endings are turned into "\r\n" on save. Any "\r\n" already in the
-                        // text would become "\r\r\n".
-                        writter.Write(this._rtb.Text.Replace("\n", "\r\n"));
+                        // Line endings are turned into "\r\n" on save, whether the box holds "\n"
+                        // or "\r\n".
+                        writter.Write(this._rtb.Text.Replace("\r\n", "\n").Replace("\n", "\r\n"));
                         writter.Flush();
                         writter.Close();
                     }

@@ -375,6 +375,15 @@ namespace LogAnalyzer.Globalization {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to The local IP address is not valid..
+        /// </summary>
+        internal static string INVALID_IP_ADDRESS {
+            get {
+                return ResourceManager.GetString("INVALID_IP_ADDRESS", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Language.
         /// </summary>
         internal static string LANGUAGE {

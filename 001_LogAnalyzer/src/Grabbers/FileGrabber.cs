@@ -146,9 +146,9 @@ namespace LogAnalyzer.Grabbers
         
             if (_fsWatcher == null)
             {
-                // Splits at the last backslash so the watcher watches the folder filtered to that
-                // one file name.
-                int posSlashFile = directory.LastIndexOf('\\');
+                // Splits at the last directory separator so the watcher watches the folder
+                // filtered to that one file name.
+                int posSlashFile = directory.LastIndexOf(Path.DirectorySeparatorChar);
                 string fsDir = directory.Substring(0, posSlashFile);
                 string fsFilter = directory.Substring(posSlashFile+1);
                 _fsWatcher = new FileSystemWatcher(fsDir, fsFilter);

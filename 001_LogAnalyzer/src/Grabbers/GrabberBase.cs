@@ -8,16 +8,6 @@ namespace LogAnalyzer.Grabbers
 {
 
     /// <summary>
-    /// NewStringIncomingHandler delegate.
-    /// </summary>
-    public delegate void NewStringIncomingHandler(object source, NewStringIncomingEventArgs e);
-
-    /// <summary>
-    /// ClearViewerHandler delegate.
-    /// </summary>
-    public delegate void ClearViewerHandler();
-
-    /// <summary>
     /// Base (abstract) class for ALL Grabbers
     /// </summary>
     public abstract class GrabberBase : IDisposable

@@ -188,6 +188,9 @@ namespace LogAnalyzer.Grabbers
                 case DataEncoding.UTF8:
                     enc = System.Text.Encoding.UTF8;
                     break;
+                case DataEncoding.Default:
+                    enc = System.Text.Encoding.Default;
+                    break;
             }
 
             // Reset before the new thread starts, or a prior StopGrab would make the new listener

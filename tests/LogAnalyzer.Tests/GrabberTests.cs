@@ -1,0 +1,239 @@
+using System;
+using System.IO;
+using System.IO.Ports;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using LogAnalyzer.Grabbers;
+using LogAnalyzer.Grabbers.Dialogs;
+using Xunit;
+
+namespace LogAnalyzer.Tests
+{
+    /// <summary>
+    /// Grabbers configured as their dialogs and workspaces configure them, read by what they
+    /// raise to a viewer.
+    /// </summary>
+    public class GrabberTests
+    {
+        private static FileGrabber FileGrabberOn(string path)
+        {
+            FileGrabber grabber = new FileGrabber();
+            grabber.Config["fileGrabber.fileName"] = path;
+            return grabber;
+        }
+
+        [Fact]
+        public void FileGrabber_PreloadsTheLastKilobytesThenFollowsAppends()
+        {
+            string path = Path.Combine(Ui.TempDir(), "big.log");
+            File.WriteAllText(path, "first line\n" + new string('x', 3000) + "\nlast line\n");
+            FileGrabber grabber = FileGrabberOn(path);
+            DialogResult result = DialogResult.None;
+            new Ui()
+                .On<FileGrabberCfg>(d =>
+                {
+                    Ui.Get<NumericUpDown>(d, "nupBufferKB").Value = 1;
+                    Ui.Click(d, "btnOk");
+                })
+                .Run(() => result = grabber.ShowConfigDialog());
+            Assert.Equal(DialogResult.OK, result);
+
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            {
+                grabber.StartGrab();
+                received.WaitFor("last line");
+                File.AppendAllText(path, "appended\n");
+                received.WaitFor("appended");
+            }
+            Assert.DoesNotContain("first line", received.Filtered);
+        }
+
+        [Fact]
+        public void FileGrabber_ReadsATruncatedFileFromStartInItsEncoding()
+        {
+            string path = Path.Combine(Ui.TempDir(), "utf16.log");
+            File.WriteAllText(path, "", Encoding.Unicode);
+            FileGrabber grabber = FileGrabberOn(path);
+            grabber.Config["fileGrabber.encoding"] = "Unicode";
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            {
+                grabber.StartGrab();
+                Thread.Sleep(500);
+                File.AppendAllText(path, "città lunga riga\n", Encoding.Unicode);
+                received.WaitFor("città lunga riga");
+                File.WriteAllBytes(path, Encoding.Unicode.GetBytes("ok\n"));
+                received.WaitFor("ok");
+            }
+        }
+
+        [Fact]
+        public void FileGrabberCfg_RefusesAPathThatDoesNotExist()
+        {
+            FileGrabber grabber = new FileGrabber();
+            DialogResult result = DialogResult.None;
+            new Ui()
+                .On<FileGrabberCfg>(d =>
+                {
+                    Ui.Get<TextBox>(d, "txtFile").Text = "/no/such/file.log";
+                    Ui.Click(d, "btnOk");
+                })
+                .OnMessage("File or Folder does not exist.")
+                .On<FileGrabberCfg>(d => Ui.Click(d, "btnCancel"))
+                .Run(() => result = grabber.ShowConfigDialog());
+
+            Assert.Equal(DialogResult.Cancel, result);
+            Assert.False(grabber.Config.ContainsKey("fileGrabber.fileName"));
+        }
+
+        [Fact]
+        public void FolderMode_ListsTheFilesAndFollowsTheChosenOne()
+        {
+            string dir = Ui.TempDir();
+            File.WriteAllText(Path.Combine(dir, "a.log"), "a");
+            File.WriteAllText(Path.Combine(dir, "b.log"), "bbbbb");
+            FileGrabber grabber = FileGrabberOn(dir);
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            {
+                new Ui()
+                    .On<ChooseFileInFolder>(d =>
+                    {
+                        ListView list = Ui.Get<ListView>(d, "lstFiles");
+                        Assert.Equal(new[] { "File name", "Date modified", "Actual File Size" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                        ListViewItem b = list.Items.Cast<ListViewItem>().Single(i => i.Text == "b.log");
+                        Assert.Equal("5", b.SubItems[2].Text);
+                        Assert.Equal(File.GetLastWriteTime(Path.Combine(dir, "b.log")).ToString(), b.SubItems[1].Text);
+                        Assert.Equal(2, list.Items.Count);
+                        b.Selected = true;
+                        Ui.Click(d, "btnOk");
+                    })
+                    .Until("file chosen", () => grabber.TextForViewer == Path.Combine(dir, "b.log"))
+                    .Run(() => grabber.StartGrab());
+                Thread.Sleep(500);
+                File.AppendAllText(Path.Combine(dir, "b.log"), "\nnew in b\n");
+                received.WaitFor("new in b");
+            }
+        }
+
+        [Fact]
+        public void FolderMode_CancelReportsThatNoFileIsSelected()
+        {
+            FileGrabber grabber = FileGrabberOn(Ui.TempDir());
+            Ui.Received received = new Ui.Received(grabber);
+            new Ui()
+                .On<ChooseFileInFolder>(d => Ui.Click(d, "btnCancel"))
+                .Run(() => grabber.StartGrab());
+
+            received.WaitFor(">>> No file selected");
+        }
+
+        [Fact]
+        public void SocketGrabber_ReceivesUdpInDefaultEncoding()
+        {
+            int port = Ui.FreePort();
+            SocketGrabber grabber = new SocketGrabber();
+            grabber.Config["socketGrabber.protocol"] = "UDP";
+            grabber.Config["socketGrabber.ipAddress"] = "127.0.0.1";
+            grabber.Config["socketGrabber.portNumber"] = port.ToString();
+            grabber.Config["socketGrabber.encoding"] = "Default";
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            using (UdpClient client = new UdpClient())
+            {
+                grabber.StartGrab();
+                byte[] datagram = Encoding.Default.GetBytes("udp line\n");
+                for (int i = 0; i < 50 && !received.Filtered.Contains("udp line"); i++)
+                {
+                    client.Send(datagram, datagram.Length, "127.0.0.1", port);
+                    Thread.Sleep(100);
+                }
+                received.WaitFor("udp line");
+                Assert.Equal("UDP 127.0.0.1:" + port, grabber.TextForViewer);
+            }
+        }
+
+        [Fact]
+        public void SerialPortGrabberCfg_ShowsAndReturnsTheSettings()
+        {
+            SerialPortGrabber grabber = new SerialPortGrabber();
+            grabber.Config["serialPortGrabber.portName"] = "/dev/ttyS1";
+            grabber.Config["serialPortGrabber.portBaudRate"] = "19200";
+            grabber.Config["serialPortGrabber.portParity"] = "Even";
+            grabber.Config["serialPortGrabber.portStopBits"] = "Two";
+            grabber.Config["serialPortGrabber.portDataBits"] = "7";
+            grabber.Config["serialPortGrabber.portDtrEnabled"] = "True";
+            grabber.Config["serialPortGrabber.encoding"] = "ASCII";
+            new Ui()
+                .On<SerialPortGrabberCfg>(d =>
+                {
+                    Assert.Equal("/dev/ttyS1", d.PortName);
+                    Assert.Equal("Even", Ui.Get<ComboBox>(d, "cmbParity").Text);
+                    Assert.Equal("Two", Ui.Get<ComboBox>(d, "cmbStopBits").Text);
+                    Assert.Equal(7, Ui.Get<NumericUpDown>(d, "nupDataBits").Value);
+                    Assert.True(Ui.Get<CheckBox>(d, "chkDTREnabled").Checked);
+                    Assert.False(Ui.Get<CheckBox>(d, "chkRTSEnabled").Checked);
+                    Ui.Get<ComboBox>(d, "cmbPortName").Text = "/dev/ttyS0";
+                    Ui.Get<ComboBox>(d, "cmbPortBaudRate").Text = "9600";
+                    Ui.Get<CheckBox>(d, "chkRTSEnabled").Checked = true;
+                    Ui.Click(d, "btnOk");
+                })
+                .Run(() => grabber.ShowConfigDialog());
+
+            Assert.Equal("/dev/ttyS0 @ 9600", grabber.TextForViewer);
+            Assert.Equal("Even", grabber.Config["serialPortGrabber.portParity"]);
+            Assert.Equal("Two", grabber.Config["serialPortGrabber.portStopBits"]);
+            Assert.Equal("7", grabber.Config["serialPortGrabber.portDataBits"]);
+            Assert.Equal("True", grabber.Config["serialPortGrabber.portRtsEnabled"]);
+            Assert.Equal("ASCII", grabber.Config["serialPortGrabber.encoding"]);
+        }
+
+        [Fact]
+        public void GrabFilters_LastMatchDecidesUnlessStopHere()
+        {
+            string path = Path.Combine(Ui.TempDir(), "filters.log");
+            File.WriteAllText(path, "");
+            FileGrabber grabber = FileGrabberOn(path);
+            grabber.GrabFilters.Add(new GrabFilter { QueryString = "*noise*", MatchAction = GrabAction.Discard });
+            grabber.GrabFilters.Add(new GrabFilter { QueryString = "*keep*", AfterMatchAction = GrabAfterMatchAction.StopHere });
+            grabber.GrabFilters.Add(new GrabFilter { QueryString = "*drop*", MatchAction = GrabAction.Discard });
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            {
+                grabber.StartGrab();
+                Thread.Sleep(500);
+                File.AppendAllText(path, "plain\r\nnoise\r\nnoise keep drop\r\nplain drop\r\nend\r\n");
+                received.WaitFor("end");
+            }
+
+            Assert.Equal("plain\r\nnoise keep drop\r\nend\r\n", received.Filtered);
+            Assert.Equal("plain\r\nnoise\r\nnoise keep drop\r\nplain drop\r\nend\r\n", received.Unfiltered);
+        }
+
+        [Fact]
+        public void Grabber_HoldsAnUnfinishedLineAndRaisesBlocksOf500Rows()
+        {
+            string path = Path.Combine(Ui.TempDir(), "blocks.log");
+            File.WriteAllText(path, "");
+            FileGrabber grabber = FileGrabberOn(path);
+            Ui.Received received = new Ui.Received(grabber);
+            using (grabber)
+            {
+                grabber.StartGrab();
+                Thread.Sleep(500);
+                File.AppendAllText(path, string.Concat(Enumerable.Range(0, 1200).Select(i => "row " + i + "\n")) + "half");
+                received.WaitFor("row 1199\r\n");
+                Thread.Sleep(300);
+                Assert.Equal(3, received.Blocks);
+                Assert.DoesNotContain("half", received.Filtered);
+                File.AppendAllText(path, " done\n");
+                received.WaitFor("half done\r\n");
+            }
+        }
+    }
+}
