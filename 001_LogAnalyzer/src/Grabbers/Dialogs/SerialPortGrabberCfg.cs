@@ -280,11 +280,6 @@ namespace LogAnalyzer.Grabbers.Dialogs
 			this.nupDataBits.Size = new System.Drawing.Size(120, 20);
 			this.nupDataBits.TabIndex = 9;
 			this.nupDataBits.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
-			this.nupDataBits.Value = new decimal(new int[] {
-            8,
-            0,
-            0,
-            0});
 			// 
 			// lblEncoding
 			// 
