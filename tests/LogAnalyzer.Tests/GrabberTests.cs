@@ -64,7 +64,7 @@ namespace LogAnalyzer.Tests
             using (grabber)
             {
                 grabber.StartGrab();
-                Thread.Sleep(500);
+                Thread.Sleep(1000);
                 File.AppendAllText(path, "città lunga riga\n", Encoding.Unicode);
                 received.WaitFor("città lunga riga");
                 File.WriteAllBytes(path, Encoding.Unicode.GetBytes("ok\n"));
@@ -115,7 +115,7 @@ namespace LogAnalyzer.Tests
                     })
                     .Until("file chosen", () => grabber.TextForViewer == Path.Combine(dir, "b.log"))
                     .Run(() => grabber.StartGrab());
-                Thread.Sleep(500);
+                Thread.Sleep(1000);
                 File.AppendAllText(Path.Combine(dir, "b.log"), "\nnew in b\n");
                 received.WaitFor("new in b");
             }
@@ -206,7 +206,7 @@ namespace LogAnalyzer.Tests
             using (grabber)
             {
                 grabber.StartGrab();
-                Thread.Sleep(500);
+                Thread.Sleep(1000);
                 File.AppendAllText(path, "plain\r\nnoise\r\nnoise keep drop\r\nplain drop\r\nend\r\n");
                 received.WaitFor("end");
             }
@@ -225,7 +225,7 @@ namespace LogAnalyzer.Tests
             using (grabber)
             {
                 grabber.StartGrab();
-                Thread.Sleep(500);
+                Thread.Sleep(1000);
                 File.AppendAllText(path, string.Concat(Enumerable.Range(0, 1200).Select(i => "row " + i + "\n")) + "half");
                 received.WaitFor("row 1199\r\n");
                 Thread.Sleep(300);

@@ -65,7 +65,9 @@ namespace LogAnalyzer.Tests
                     Assert.Equal(log, Ui.Get<TextBox>(d, "txtFile").Text);
                     Ui.Click(d, "btnOk");
                 })
-                .On<Main>(m => { main = m; File.AppendAllText(log, "appended line\n"); })
+                .On<Main>(m => main = m)
+                .Wait(1000)
+                .On<Main>(m => File.AppendAllText(log, "appended line\n"))
                 .Until("appended text shown", () => Ui.MainViewer(main).Text.Contains("appended line"))
                 .On<Main>(m =>
                 {

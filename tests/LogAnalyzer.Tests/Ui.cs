@@ -79,6 +79,18 @@ namespace LogAnalyzer.Tests
             });
         }
 
+        /// <summary>Gives a grabber that a viewer just started time to reach its source.</summary>
+        public Ui Wait(int milliseconds)
+        {
+            DateTime? end = null;
+            return Step("wait", () =>
+            {
+                if (end == null)
+                    end = DateTime.Now.AddMilliseconds(milliseconds);
+                return DateTime.Now >= end;
+            });
+        }
+
         public Ui Until(string what, Func<bool> condition)
         {
             return Step(what, condition);

@@ -41,7 +41,9 @@ namespace LogAnalyzer.Tests
         {
             return new Ui()
                 .On<FileGrabberCfg>(d => Ui.Click(d, "btnOk"))
-                .On<Main>(m => { _main = m; File.AppendAllText(_log, lines); })
+                .On<Main>(m => _main = m)
+                .Wait(1000)
+                .On<Main>(m => File.AppendAllText(_log, lines))
                 .Until("lines shown", () => Viewer.Text.Contains(lines.Trim().Split('\n').Last()));
         }
 
