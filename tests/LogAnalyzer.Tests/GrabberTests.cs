@@ -7,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using LogAnalyzer.Dialogs;
 using LogAnalyzer.Grabbers;
 using LogAnalyzer.Grabbers.Dialogs;
 using Xunit;
@@ -97,28 +98,27 @@ namespace LogAnalyzer.Tests
             string dir = Ui.TempDir();
             File.WriteAllText(Path.Combine(dir, "a.log"), "a");
             File.WriteAllText(Path.Combine(dir, "b.log"), "bbbbb");
-            FileGrabber grabber = FileGrabberOn(dir);
-            Ui.Received received = new Ui.Received(grabber);
-            using (grabber)
-            {
-                new Ui()
-                    .On<ChooseFileInFolder>(d =>
-                    {
-                        ListView list = Ui.Get<ListView>(d, "lstFiles");
-                        Assert.Equal(new[] { "File name", "Date modified", "Actual File Size" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
-                        ListViewItem b = list.Items.Cast<ListViewItem>().Single(i => i.Text == "b.log");
-                        Assert.Equal("5", b.SubItems[2].Text);
-                        Assert.Equal(File.GetLastWriteTime(Path.Combine(dir, "b.log")).ToString(), b.SubItems[1].Text);
-                        Assert.Equal(2, list.Items.Count);
-                        b.Selected = true;
-                        Ui.Click(d, "btnOk");
-                    })
-                    .Until("file chosen", () => grabber.TextForViewer == Path.Combine(dir, "b.log"))
-                    .Run(() => grabber.StartGrab());
-                Thread.Sleep(1000);
-                File.AppendAllText(Path.Combine(dir, "b.log"), "\nnew in b\n");
-                received.WaitFor("new in b");
-            }
+            SingleViewer viewer = null;
+            new Ui()
+                .On<FileGrabberCfg>(d => Ui.Click(d, "btnOk"))
+                .On<ChooseFileInFolder>(d =>
+                {
+                    ListView list = Ui.Get<ListView>(d, "lstFiles");
+                    Assert.Equal(new[] { "File name", "Date modified", "Actual File Size" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
+                    ListViewItem b = list.Items.Cast<ListViewItem>().Single(i => i.Text == "b.log");
+                    Assert.Equal("5", b.SubItems[2].Text);
+                    Assert.Equal(File.GetLastWriteTime(Path.Combine(dir, "b.log")).ToString(), b.SubItems[1].Text);
+                    Assert.Equal(2, list.Items.Count);
+                    b.Selected = true;
+                    Ui.Click(d, "btnOk");
+                })
+                .On<Main>(m => viewer = Ui.Viewers(m).Single())
+                .Until("file chosen", () => viewer.InnerGrabber.TextForViewer == Path.Combine(dir, "b.log"))
+                .Wait(1000)
+                .On<Main>(m => File.AppendAllText(Path.Combine(dir, "b.log"), "\nnew in b\n"))
+                .Until("chosen file followed", () => Ui.MainViewer(viewer.MdiParent).Text.Contains("new in b"))
+                .On<Main>(m => m.Close())
+                .Run(() => Ui.Start(dir));
         }
 
         [Fact]

@@ -158,15 +158,19 @@ namespace LogAnalyzer.Tests
         }
 
         [Fact]
-        public void NewViewer_CancelCreatesNoViewer()
+        public void NewViewer_FileSystemOpensFileDialog_AndCancelCreatesNoViewer()
         {
             new Ui()
                 .On<Main>(m => Ui.Menu(m, "newViewerToolStripMenuItem").PerformClick())
                 .On<NewViewer>(d =>
                 {
                     Ui.Get<RadioButton>(d, "rdbFileSystem").Checked = true;
-                    Ui.Click(d, "btnCancel");
+                    Ui.Click(d, "btnOk");
                 })
+                .On<FileGrabberCfg>(d => Ui.Click(d, "btnCancel"))
+                .Until("file dialog closed", () => !Application.OpenForms.OfType<FileGrabberCfg>().Any(f => f.Visible))
+                .On<Main>(m => Ui.Menu(m, "newViewerToolStripMenuItem").PerformClick())
+                .On<NewViewer>(d => Ui.Click(d, "btnCancel"))
                 .Until("dialog closed", () => !Application.OpenForms.OfType<NewViewer>().Any(f => f.Visible))
                 .On<Main>(m =>
                 {
