@@ -27,14 +27,6 @@ namespace LogAnalyzer.Dialogs
 		}
 		#endregion
 
-		#region Button press handlers
-
-		private void btnOk_Click(object sender, EventArgs e)
-		{
-			this.DialogResult = DialogResult.OK;
-		}
-		#endregion
-
 		protected override void Dispose(bool disposing)
 		{
 			if (disposing && (components != null))
@@ -97,7 +89,6 @@ namespace LogAnalyzer.Dialogs
 			this.btnOk.TabIndex = 3;
 			this.btnOk.Text = "";
 			this.btnOk.UseVisualStyleBackColor = true;
-			this.btnOk.Click += new System.EventHandler(this.btnOk_Click);
 			// 
 			// About
 			// 
