@@ -5,6 +5,7 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using LogAnalyzer.Dialogs;
@@ -48,10 +49,17 @@ namespace LogAnalyzer.Tests
             {
                 grabber.StartGrab();
                 received.WaitFor("last line");
-                File.AppendAllText(path, "appended\n");
-                received.WaitFor("appended");
+                for (int i = 0; i < 60; i++)
+                {
+                    File.AppendAllText(path, "appended " + i + "\n");
+                    if (i % 3 == 2)
+                        Thread.Sleep(50);
+                }
+                received.WaitFor("appended 59\r\n");
             }
             Assert.DoesNotContain("first line", received.Filtered);
+            for (int i = 0; i < 60; i++)
+                Assert.Single(Regex.Matches(received.Filtered, "appended " + i + "\r\n"));
         }
 
         [Fact]

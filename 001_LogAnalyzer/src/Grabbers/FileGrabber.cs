@@ -37,6 +37,8 @@ namespace LogAnalyzer.Grabbers
         private string _choosenFileName = null;
 
         private Encoding _enc;
+
+        private object _lockReadFile = new object();
         #endregion
 
 
@@ -111,9 +113,9 @@ namespace LogAnalyzer.Grabbers
             }
 
             // The file is opened with FileShare.ReadWrite so the program writing the log can keep
-            // appending. An existing stream is reused and is not reopened.
+            // appending, and is read synchronously. An existing stream is reused and is not reopened.
             if (_fs == null)
-                _fs = new FileStream(directory, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1, true);
+                _fs = new FileStream(directory, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1, false);
             #endregion
 
             // Each start reads the tail again, capped at _firstReadBufferSize bytes.
@@ -248,8 +250,11 @@ namespace LogAnalyzer.Grabbers
 
         private void FileChanged()
         {
-
-            HandleNewString(GetDiff());
+            // Change events can arrive on several threads at once: one read and hand-on at a time.
+            lock (_lockReadFile)
+            {
+                HandleNewString(GetDiff());
+            }
         }
 
         private string GetDiff()
