@@ -234,7 +234,10 @@ namespace LogAnalyzer.Tests
             {
                 grabber.StartGrab();
                 Thread.Sleep(1000);
-                File.AppendAllText(path, string.Concat(Enumerable.Range(0, 1200).Select(i => "row " + i + "\n")) + "half");
+                // One write, so the grabber finds all 1200 rows in one read.
+                byte[] rows = Encoding.UTF8.GetBytes(string.Concat(Enumerable.Range(0, 1200).Select(i => "row " + i + "\n")) + "half");
+                using (FileStream stream = new FileStream(path, FileMode.Append))
+                    stream.Write(rows, 0, rows.Length);
                 received.WaitFor("row 1199\r\n");
                 Thread.Sleep(300);
                 Assert.Equal(3, received.Blocks);

@@ -75,6 +75,7 @@ namespace LogAnalyzer.Tests
                     Assert.Equal(new[] { "1: Acc&GoOn:*", "2: Dis&GoOn:*secret*" }, list.Items.Cast<string>());
                     Ui.Click(d, "btnOk");
                 })
+                .Until("filters applied", () => Ui.Viewers(_main).Single().InnerGrabber.GrabFilters.Count == 2)
                 .On<Main>(m => File.AppendAllText(_log, "a secret\nvisible\n"))
                 .Until("next line shown", () => Viewer.Text.Contains("visible"))
                 .On<Main>(m =>
@@ -102,6 +103,7 @@ namespace LogAnalyzer.Tests
                     filter.FontStyle = FontStyle.Bold;
                     Ui.Click(d, "btnOk");
                 })
+                .Until("filters applied", () => Viewer.DisplayFilters.Count == 1)
                 .On<Main>(m =>
                 {
                     AssertStyled(Viewer.Text.IndexOf("ERROR"), Color.Red, true);
