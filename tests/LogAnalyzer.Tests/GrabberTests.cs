@@ -31,8 +31,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void FileGrabber_PreloadsTheLastKilobytesThenFollowsAppends()
         {
-            string path = Path.Combine(Ui.TempDir(), "big.log");
-            File.WriteAllText(path, "first line\n" + new string('x', 3000) + "\nlast line\n");
+            string path = Ui.LogFile(Ui.TempDir(), "big.log", "first line\n" + new string('x', 3000) + "\nlast line\n");
             FileGrabber grabber = FileGrabberOn(path);
             DialogResult result = DialogResult.None;
             new Ui()
@@ -104,8 +103,8 @@ namespace LogAnalyzer.Tests
         public void FolderMode_ListsTheFilesAndFollowsTheChosenOne()
         {
             string dir = Ui.TempDir();
-            File.WriteAllText(Path.Combine(dir, "a.log"), "a");
-            File.WriteAllText(Path.Combine(dir, "b.log"), "bbbbb");
+            Ui.LogFile(dir, "a.log", "a");
+            string b = Ui.LogFile(dir, "b.log", "bbbbb");
             SingleViewer viewer = null;
             new Ui()
                 .On<FileGrabberCfg>(d => Ui.Click(d, "btnOk"))
@@ -113,17 +112,17 @@ namespace LogAnalyzer.Tests
                 {
                     ListView list = Ui.Get<ListView>(d, "lstFiles");
                     Assert.Equal(new[] { "File name", "Date modified", "Actual File Size" }, list.Columns.Cast<ColumnHeader>().Select(c => c.Text));
-                    ListViewItem b = list.Items.Cast<ListViewItem>().Single(i => i.Text == "b.log");
-                    Assert.Equal("5", b.SubItems[2].Text);
-                    Assert.Equal(File.GetLastWriteTime(Path.Combine(dir, "b.log")).ToString(), b.SubItems[1].Text);
+                    ListViewItem item = list.Items.Cast<ListViewItem>().Single(i => i.Text == "b.log");
+                    Assert.Equal("5", item.SubItems[2].Text);
+                    Assert.Equal(File.GetLastWriteTime(b).ToString(), item.SubItems[1].Text);
                     Assert.Equal(2, list.Items.Count);
-                    b.Selected = true;
+                    item.Selected = true;
                     Ui.Click(d, "btnOk");
                 })
                 .On<Main>(m => viewer = Ui.Viewers(m).Single())
-                .Until("file chosen", () => viewer.InnerGrabber.TextForViewer == Path.Combine(dir, "b.log"))
+                .Until("file chosen", () => viewer.InnerGrabber.TextForViewer == b)
                 .Wait(1000)
-                .On<Main>(m => File.AppendAllText(Path.Combine(dir, "b.log"), "\nnew in b\n"))
+                .On<Main>(m => File.AppendAllText(b, "\nnew in b\n"))
                 .Until("chosen file followed", () => Ui.MainViewer(viewer.MdiParent).Text.Contains("new in b"))
                 .On<Main>(m => m.Close())
                 .Run(() => Ui.Start(dir));
@@ -204,8 +203,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void GrabFilters_LastMatchDecidesUnlessStopHere()
         {
-            string path = Path.Combine(Ui.TempDir(), "filters.log");
-            File.WriteAllText(path, "");
+            string path = Ui.LogFile(Ui.TempDir(), "filters.log", "");
             FileGrabber grabber = FileGrabberOn(path);
             grabber.GrabFilters.Add(new GrabFilter { QueryString = "*noise*", MatchAction = GrabAction.Discard });
             grabber.GrabFilters.Add(new GrabFilter { QueryString = "*keep*", AfterMatchAction = GrabAfterMatchAction.StopHere });
@@ -226,8 +224,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void Grabber_HoldsAnUnfinishedLineAndRaisesBlocksOf500Rows()
         {
-            string path = Path.Combine(Ui.TempDir(), "blocks.log");
-            File.WriteAllText(path, "");
+            string path = Ui.LogFile(Ui.TempDir(), "blocks.log", "");
             FileGrabber grabber = FileGrabberOn(path);
             Ui.Received received = new Ui.Received(grabber);
             using (grabber)

@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -18,23 +17,6 @@ namespace LogAnalyzer.Tests
     /// </summary>
     public class MainWindowTests
     {
-        private static IEnumerable<string> MenuTexts(ToolStripItemCollection items)
-        {
-            foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
-            {
-                yield return item.Text;
-                foreach (string s in MenuTexts(item.DropDownItems))
-                    yield return s;
-            }
-        }
-
-        private static string LogFile(string dir, string name, string text)
-        {
-            string path = Path.Combine(dir, name);
-            File.WriteAllText(path, text);
-            return path;
-        }
-
         [Fact]
         public void Start_OpensMainWindowWithMenusInEnglish()
         {
@@ -44,7 +26,7 @@ namespace LogAnalyzer.Tests
                 .On<Main>(m =>
                 {
                     top = m.MainMenuStrip.Items.OfType<ToolStripMenuItem>().Select(i => i.Text).ToArray();
-                    all = MenuTexts(m.MainMenuStrip.Items).ToArray();
+                    all = Ui.MenuItems(m.MainMenuStrip.Items).Select(i => i.Text).ToArray();
                     m.Close();
                 })
                 .Run(() => Ui.Start());
@@ -57,7 +39,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void CommandLine_LogFileOpensViewerFollowingIt()
         {
-            string log = LogFile(Ui.TempDir(), "app.log", "before\n");
+            string log = Ui.LogFile(Ui.TempDir(), "app.log", "before\n");
             Main main = null;
             new Ui()
                 .On<FileGrabberCfg>(d =>
@@ -80,7 +62,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void CommandLine_UnknownExtensionWarns()
         {
-            string other = LogFile(Ui.TempDir(), "data.csv", "x");
+            string other = Ui.LogFile(Ui.TempDir(), "data.csv", "x");
             new Ui()
                 .OnMessage("Don't know how to view files of this type (.csv)")
                 .On<Main>(m =>
@@ -94,7 +76,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void DragDrop_FilesFollowCommandLineRules()
         {
-            string log = LogFile(Ui.TempDir(), "dropped.txt", "");
+            string log = Ui.LogFile(Ui.TempDir(), "dropped.txt", "");
             MethodInfo onDragEnter = typeof(Control).GetMethod("OnDragEnter", BindingFlags.NonPublic | BindingFlags.Instance);
             MethodInfo onDragDrop = typeof(Control).GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance);
             new Ui()
@@ -185,7 +167,7 @@ namespace LogAnalyzer.Tests
         public void Workspace_SaveThenOpenRestoresViewers()
         {
             string dir = Ui.TempDir();
-            string log = LogFile(dir, "ws.log", "");
+            string log = Ui.LogFile(dir, "ws.log", "");
             string law = Path.Combine(dir, "saved.law");
             SingleViewer first = null;
             Main main = null;
@@ -219,13 +201,12 @@ namespace LogAnalyzer.Tests
         public void Workspace_CommandLineLawRestoresBoundsAndUnreadableFileIsRefused()
         {
             string dir = Ui.TempDir();
-            string log = LogFile(dir, "restored.log", "");
-            string law = Path.Combine(dir, "ws.law");
-            File.WriteAllText(law,
+            string log = Ui.LogFile(dir, "restored.log", "");
+            string law = Ui.LogFile(dir, "ws.law",
                 "<?xml version=\"1.0\"?><logAnalyzer><singleViewer t=\"30\" l=\"40\" w=\"500\" h=\"200\" ws=\"Normal\">" +
                 "<grabber type=\"LogAnalyzer.Grabbers.FileGrabber\"><cfg><item key=\"fileGrabber.fileName\" value=\"" + log + "\" /></cfg><filters /></grabber>" +
                 "<viewer follow=\"False\" viewLastLine=\"False\"><filters /></viewer></singleViewer></logAnalyzer>");
-            string bad = LogFile(dir, "bad.law", "not a workspace");
+            string bad = Ui.LogFile(dir, "bad.law", "not a workspace");
             new Ui()
                 .On<Main>(m =>
                 {
@@ -246,7 +227,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void WindowMenu_LayoutItemsFollowOpenViewers()
         {
-            string log = LogFile(Ui.TempDir(), "win.log", "");
+            string log = Ui.LogFile(Ui.TempDir(), "win.log", "");
             Main main = null;
             new Ui()
                 .On<FileGrabberCfg>(d => Ui.Click(d, "btnOk"))
@@ -273,7 +254,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void Language_ItalianRelocalizesAndEnglishTurnsBack()
         {
-            string log = LogFile(Ui.TempDir(), "lang.log", "");
+            string log = Ui.LogFile(Ui.TempDir(), "lang.log", "");
             new Ui()
                 .On<FileGrabberCfg>(d => Ui.Click(d, "btnOk"))
                 .On<Main>(m =>
@@ -326,8 +307,7 @@ namespace LogAnalyzer.Tests
         {
             string dir = Ui.TempDir();
             int port = Ui.FreePort();
-            string law = Path.Combine(dir, "socket.law");
-            File.WriteAllText(law,
+            string law = Ui.LogFile(dir, "socket.law",
                 "<?xml version=\"1.0\"?><logAnalyzer><singleViewer t=\"0\" l=\"0\" w=\"500\" h=\"200\" ws=\"Normal\">" +
                 "<grabber type=\"LogAnalyzer.Grabbers.SocketGrabber\"><cfg><item key=\"socketGrabber.ipAddress\" value=\"127.0.0.1\" />" +
                 "<item key=\"socketGrabber.portNumber\" value=\"" + port + "\" /></cfg><filters /></grabber>" +

@@ -188,7 +188,7 @@ namespace LogAnalyzer.Tests
             return MenuItems(main.MainMenuStrip.Items).Single(i => i.Name == name);
         }
 
-        private static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
+        public static IEnumerable<ToolStripMenuItem> MenuItems(ToolStripItemCollection items)
         {
             foreach (ToolStripMenuItem item in items.OfType<ToolStripMenuItem>())
             {
@@ -218,6 +218,13 @@ namespace LogAnalyzer.Tests
             string dir = Path.Combine(Path.GetTempPath(), "la-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        public static string LogFile(string dir, string name, string text)
+        {
+            string path = Path.Combine(dir, name);
+            File.WriteAllText(path, text);
+            return path;
         }
 
         public static int FreePort()

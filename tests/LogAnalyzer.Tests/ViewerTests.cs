@@ -22,8 +22,7 @@ namespace LogAnalyzer.Tests
 
         public ViewerTests()
         {
-            _log = Path.Combine(_dir, "viewer.log");
-            File.WriteAllText(_log, "");
+            _log = Ui.LogFile(_dir, "viewer.log", "");
         }
 
         private Viewer Viewer
@@ -181,8 +180,7 @@ namespace LogAnalyzer.Tests
         [Fact]
         public void Menu_ConfigureGrabberRestartsWithTheNewSettings()
         {
-            string other = Path.Combine(_dir, "other.log");
-            File.WriteAllText(other, "");
+            string other = Ui.LogFile(_dir, "other.log", "");
             Open("old file\n")
                 .On<Main>(m => Menu("&Configure Grabber..."))
                 .On<FileGrabberCfg>(d =>
