@@ -16,7 +16,7 @@ namespace LogAnalyzer
 
 		void ReCreateRegEx() 
 		{
-			_filterRegEx = null;
+			// The old Regex stays until the new one is built, so a rejected setting keeps the filter working.
 			string pattern = _queryString;
 			if (!_isRegularExpression) {
 				// Wildcard mode escapes the query and then turns the escaped ? and * back into .

@@ -121,9 +121,8 @@ namespace LogAnalyzer
 
         private void ReCreateRegEx()
         {
-            // Cleared first so that a throwing constructor leaves the filter with no compiled
-            // Regex.
-            _filterRegEx = null;
+            // The compiled Regex is replaced only once the new one is built, so a throwing
+            // constructor leaves the previous one in place.
             string pattern = _queryString;
             if (!_isRegularExpression)
             {

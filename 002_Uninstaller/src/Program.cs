@@ -14,13 +14,13 @@ namespace Uninstaller {
         static void Main (String[] args) {
             if (args.Length == 0) {
                 RemoveApp();
+                return;
             }
 
             try {
                 switch (args[0]) {
                     case "prepare":
-                        // With no second argument this throws, and the outer catch swallows it
-                        // without any message box.
+                        // With no second argument this throws, and the outer catch shows it.
                         PrepareUninstall(args[1]);
                         break;
 
@@ -28,7 +28,8 @@ namespace Uninstaller {
                         UnprepareUninstall();
                         break;
                 }
-            } catch (Exception) {
+            } catch (Exception ex) {
+                MessageBox.Show(String.Format("Exception preparing uninstall:\r\n\r\n[{0}]\r\n{1}", ex.GetType(), ex.Message), "Log Analyzer Install", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
 
             Application.Exit();

@@ -154,6 +154,9 @@ namespace LogAnalyzer.Tests
             using (UdpClient client = new UdpClient())
             {
                 grabber.StartGrab();
+                Thread.Sleep(500);
+                // An empty datagram restarts the listener, which must bind the port again.
+                client.Send(new byte[0], 0, "127.0.0.1", port);
                 byte[] datagram = Encoding.Default.GetBytes("udp line\n");
                 for (int i = 0; i < 50 && !received.Filtered.Contains("udp line"); i++)
                 {
@@ -162,6 +165,31 @@ namespace LogAnalyzer.Tests
                 }
                 received.WaitFor("udp line");
                 Assert.Equal("UDP 127.0.0.1:" + port, grabber.TextForViewer);
+            }
+            // The empty datagram left no socket behind once the grabber is disposed.
+            Assert.DoesNotContain(System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveUdpListeners(), e => e.Port == port);
+        }
+
+        [Fact]
+        public void SocketGrabber_ReportsAPortInUse()
+        {
+            TcpListener busy = new TcpListener(IPAddress.Loopback, 0);
+            busy.Start();
+            SocketGrabber grabber = new SocketGrabber();
+            grabber.Config["socketGrabber.ipAddress"] = "127.0.0.1";
+            grabber.Config["socketGrabber.portNumber"] = ((IPEndPoint)busy.LocalEndpoint).Port.ToString();
+            Ui.Received received = new Ui.Received(grabber);
+            try
+            {
+                using (grabber)
+                {
+                    grabber.StartGrab();
+                    received.WaitFor("grabber didn't start!");
+                }
+            }
+            finally
+            {
+                busy.Stop();
             }
         }
 
@@ -206,7 +234,10 @@ namespace LogAnalyzer.Tests
             string path = Ui.LogFile(Ui.TempDir(), "filters.log", "");
             FileGrabber grabber = FileGrabberOn(path);
             grabber.GrabFilters.Add(new GrabFilter { QueryString = "*noise*", MatchAction = GrabAction.Discard });
-            grabber.GrabFilters.Add(new GrabFilter { QueryString = "*keep*", AfterMatchAction = GrabAfterMatchAction.StopHere });
+            GrabFilter keep = new GrabFilter { QueryString = "*keep*", AfterMatchAction = GrabAfterMatchAction.StopHere };
+            // "*keep*" is no regular expression: the change is refused and the filter keeps working.
+            Assert.Throws<ArgumentException>(() => keep.IsRegularExpression = true);
+            grabber.GrabFilters.Add(keep);
             grabber.GrabFilters.Add(new GrabFilter { QueryString = "*drop*", MatchAction = GrabAction.Discard });
             Ui.Received received = new Ui.Received(grabber);
             using (grabber)
@@ -226,6 +257,12 @@ namespace LogAnalyzer.Tests
         {
             string path = Ui.LogFile(Ui.TempDir(), "blocks.log", "");
             FileGrabber grabber = FileGrabberOn(path);
+            // A viewer slow to take the first block still gets the blocks in order.
+            grabber.NewStringIncoming += delegate(object s, NewStringIncomingEventArgs e)
+            {
+                if (e.IncomingString.StartsWith("row 0\r\n"))
+                    Thread.Sleep(500);
+            };
             Ui.Received received = new Ui.Received(grabber);
             using (grabber)
             {
@@ -238,6 +275,7 @@ namespace LogAnalyzer.Tests
                 received.WaitFor("row 1199\r\n");
                 Thread.Sleep(300);
                 Assert.Equal(3, received.Blocks);
+                Assert.Equal(string.Concat(Enumerable.Range(0, 1200).Select(i => "row " + i + "\r\n")), received.Filtered);
                 Assert.DoesNotContain("half", received.Filtered);
                 File.AppendAllText(path, " done\n");
                 received.WaitFor("half done\r\n");

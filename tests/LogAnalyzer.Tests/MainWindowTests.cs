@@ -87,7 +87,7 @@ namespace LogAnalyzer.Tests
                     DragEventArgs enterText = new DragEventArgs(new DataObject(DataFormats.Text, "x"), 0, 0, 0, DragDropEffects.All, DragDropEffects.None);
                     onDragEnter.Invoke(m, new object[] { enterFiles });
                     onDragEnter.Invoke(m, new object[] { enterText });
-                    Assert.Equal(DragDropEffects.Move, enterFiles.Effect);
+                    Assert.Equal(DragDropEffects.Copy, enterFiles.Effect);
                     Assert.Equal(DragDropEffects.None, enterText.Effect);
                     onDragDrop.Invoke(m, new object[] { new DragEventArgs(files, 0, 0, 0, DragDropEffects.All, DragDropEffects.Move) });
                 })
@@ -314,7 +314,13 @@ namespace LogAnalyzer.Tests
                 "<viewer follow=\"True\" viewLastLine=\"True\"><filters /></viewer></singleViewer></logAnalyzer>");
             new Ui()
                 .Until("listening", () => IPGlobalPropertiesListens(port))
-                .On<Main>(m => Ui.Menu(m, "exitToolStripMenuItem").PerformClick())
+                .On<Main>(m =>
+                {
+                    SingleViewer unbound = new SingleViewer(null, m);
+                    unbound.Show();
+                    unbound.Close();
+                    Ui.Menu(m, "exitToolStripMenuItem").PerformClick();
+                })
                 .Run(() => Ui.Start(law));
 
             Assert.False(IPGlobalPropertiesListens(port));

@@ -10,6 +10,7 @@ namespace LogAnalyzer.Controls
         private object[] _args;
         private String _resourceName;
         private String _text;
+        private Globalization.ResourceManager.CultureChangedHandler _cultureChanged;
 
         /// <summary>
         /// Erstellt ein neues LocalizedLabel.
@@ -18,10 +19,20 @@ namespace LogAnalyzer.Controls
         {
             // Re-renders the label whenever the culture changes, so text from a resource follows
             // the new language.
-            Globalization.ResourceManager.CultureChanged += new Globalization.ResourceManager.CultureChangedHandler(delegate(System.Globalization.CultureInfo newCulture)
+            _cultureChanged = new Globalization.ResourceManager.CultureChangedHandler(delegate(System.Globalization.CultureInfo newCulture)
             {
                 this.SetBaseText();
-            }); 
+            });
+            Globalization.ResourceManager.CultureChanged += _cultureChanged;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // A disposed label no longer follows culture changes, and the static event no longer
+            // keeps it alive.
+            if (disposing)
+                Globalization.ResourceManager.CultureChanged -= _cultureChanged;
+            base.Dispose(disposing);
         }
 
 

@@ -9,14 +9,25 @@ namespace LogAnalyzer.Controls
         private object[] _args;
         private string _resourceName;
         private string _text;
+        private Globalization.ResourceManager.CultureChangedHandler _cultureChanged;
 
         public LocalizedToolStripMenuItem()
         {
             // Recomputes the visible text whenever the application culture changes.
-            Globalization.ResourceManager.CultureChanged += delegate(CultureInfo newCulture)
+            _cultureChanged = delegate(CultureInfo newCulture)
             {
                 SetBaseText();
             };
+            Globalization.ResourceManager.CultureChanged += _cultureChanged;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            // A disposed menu item no longer follows culture changes, and the static event no longer
+            // keeps it alive.
+            if (disposing)
+                Globalization.ResourceManager.CultureChanged -= _cultureChanged;
+            base.Dispose(disposing);
         }
 
         #region IResourceHelper Members

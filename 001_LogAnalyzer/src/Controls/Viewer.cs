@@ -246,9 +246,8 @@ namespace LogAnalyzer.Controls
                 return;
             if (this.InvokeRequired)
             {
-                // Text from a grabber thread is marshalled to the UI thread. This overload always
-                // reaches the single-argument method, so resetStyleBefore is false on that path.
-                this.BeginInvoke(new AppendTextHandler(AppendText), new object[] { s });
+                // Text from a grabber thread is marshalled to the UI thread with both arguments.
+                this.BeginInvoke(new Action<string, bool>(AppendText), new object[] { s, resetStyleBefore });
                 return;
             }
 

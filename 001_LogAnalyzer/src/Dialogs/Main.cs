@@ -314,7 +314,7 @@ namespace LogAnalyzer.Dialogs
       using(SaveFileDialog dlg = new SaveFileDialog())
       {
         dlg.CheckPathExists = true;
-        dlg.DefaultExt = "lnz";
+        dlg.DefaultExt = "law";
         dlg.Filter = ResourceManager.Current.GetString("DLG_WS_LAW_FILE_DESC")+" (*.law)|*.law";
         dlg.OverwritePrompt = true;
         dlg.Title = ResourceManager.Current.GetString("DLG_WS_SAVE_TITLE");
@@ -566,9 +566,9 @@ namespace LogAnalyzer.Dialogs
 
     private void Main_DragEnter(object sender, DragEventArgs e)
     {
-      // Only file drops are accepted.
+      // Only file drops are accepted, as a copy, so the source keeps its files.
       if (e.Data.GetDataPresent(DataFormats.FileDrop))
-        e.Effect = DragDropEffects.Move;
+        e.Effect = DragDropEffects.Copy;
       else
         e.Effect = DragDropEffects.None;
     }

@@ -119,8 +119,9 @@ namespace LogAnalyzer.Dialogs
 
         private void SingleViewer_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Closing the form disposes the grabber it was given.
-            _grabber.Dispose();
+            // Closing the form disposes the grabber it was given, if any.
+            if (_grabber != null)
+                _grabber.Dispose();
         }
 
         public GrabberBase InnerGrabber

@@ -23,16 +23,22 @@ namespace LogAnalyzer.Globalization
     {
       get
       {
-        if (_current == null)
+        // Read once, so a culture change that clears the field after the check cannot make this
+        // return null.
+        ResourceManager current = _current;
+        if (current == null)
         {
           // The second null check runs under the lock, so threads that race on the first read
           // still build only one instance.
           lock (_generatingCurrent)
+          {
             if (_current == null)
               _current = new ResourceManager(_ciSet);
+            current = _current;
+          }
         }
 
-        return _current;
+        return current;
       }
     }
     #endregion
@@ -58,10 +64,13 @@ namespace LogAnalyzer.Globalization
       if ((_ciSet != null) && (ci.LCID == _ciSet.LCID))
         return;
       
-      _ciSet = ci;
       // The next read of Current builds a fresh instance with _ciSet. References obtained earlier
-      // keep the old culture.
-      _current = null;
+      // keep the old culture. Under the lock, so an instance being built is not left in place.
+      lock (_generatingCurrent)
+      {
+        _ciSet = ci;
+        _current = null;
+      }
 
       // Handlers are read into a local first, so a removal between the test and the call cannot
       // leave a null to invoke.

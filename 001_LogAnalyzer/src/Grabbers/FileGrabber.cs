@@ -37,6 +37,7 @@ namespace LogAnalyzer.Grabbers
         private string _choosenFileName = null;
 
         private Encoding _enc;
+        private Decoder _decoder;
 
         private object _lockReadFile = new object();
         #endregion
@@ -84,7 +85,7 @@ namespace LogAnalyzer.Grabbers
             if (File.Exists(FileName))
             {
                 // The variable holds the full file path despite its name.
-                directory = FileName;
+                directory = Path.GetFullPath(FileName);
             }
             else if (Directory.Exists(FileName))
             {
@@ -145,6 +146,7 @@ namespace LogAnalyzer.Grabbers
                     _enc = System.Text.Encoding.Default;
                     break;
             }
+            _decoder = _enc.GetDecoder();
         
             if (_fsWatcher == null)
             {
@@ -231,11 +233,15 @@ namespace LogAnalyzer.Grabbers
                 _fsWatcher = null;
             }
 
-            if (_fs != null)
+            // Waits for a read under way, so the stream is never closed beneath it.
+            lock (_lockReadFile)
             {
-                _fs.Close();
-                _fs.Dispose();
-                _fs = null;
+                if (_fs != null)
+                {
+                    _fs.Close();
+                    _fs.Dispose();
+                    _fs = null;
+                }
             }
             
         }
@@ -251,9 +257,11 @@ namespace LogAnalyzer.Grabbers
         private void FileChanged()
         {
             // Change events can arrive on several threads at once: one read and hand-on at a time.
+            // An event that comes after StopGrab closed the file reads nothing.
             lock (_lockReadFile)
             {
-                HandleNewString(GetDiff());
+                if (_fs != null)
+                    HandleNewString(GetDiff());
             }
         }
 
@@ -287,8 +295,10 @@ namespace LogAnalyzer.Grabbers
             int nbBytesRead = _fs.Read(buff, 0, lenToRead);
 
 
-            // A multi-byte character split across two reads is decoded separately in each part.
-            string str = _enc.GetString(buff, 0, nbBytesRead);
+            // The decoder keeps the first bytes of a multi-byte character split across two reads
+            // until the rest arrives.
+            char[] chars = new char[_enc.GetMaxCharCount(nbBytesRead)];
+            string str = new string(chars, 0, _decoder.GetChars(buff, 0, nbBytesRead, chars, 0));
             _lastReadPosition += nbBytesRead;
             retString += str;
 

@@ -353,26 +353,19 @@ namespace LogAnalyzer.Grabbers
 
         private void FireNewStringIncoming(string row)
         {
-            if (NewStringIncoming != null)
-            {
-                // Each block is raised on a new thread, so handlers run off this thread,
-                // concurrently, and blocks may arrive out of order.
-                new Thread(delegate()
-                {
-                    NewStringIncoming(this, new NewStringIncomingEventArgs(row));
-                }).Start();
-            }
+            // Each block is raised on the grabber's own thread, one after the other, so viewers
+            // get the blocks in order; the handlers are read once, so a viewer that unsubscribes
+            // meanwhile leaves no null to call.
+            NewStringIncomingHandler handlers = NewStringIncoming;
+            if (handlers != null)
+                handlers(this, new NewStringIncomingEventArgs(row));
         }
 
         private void FireNewStringIncomingUnfiltered(string row)
         {
-            if (NewStringIncomingUnfiltered != null)
-            {
-                new Thread(delegate()
-                {
-                    NewStringIncomingUnfiltered(this, new NewStringIncomingEventArgs(row));
-                }).Start();
-            }
+            NewStringIncomingHandler handlers = NewStringIncomingUnfiltered;
+            if (handlers != null)
+                handlers(this, new NewStringIncomingEventArgs(row));
         }
 
         /// <summary>

@@ -19,6 +19,7 @@ namespace LogAnalyzer.Grabbers
         Thread listener = null;
         Encoding enc = null;
         Boolean exitListener = false;
+        Object lockSockets = new Object();
 
         /// <summary>
         /// A missing or unparseable value falls back to TCP; Enum.Parse exceptions are swallowed.
@@ -206,13 +207,17 @@ namespace LogAnalyzer.Grabbers
         public override void StopGrab()
         {
             // The flag is set before the sockets close, so the listener sees it after its wait is
-            // released and returns without calling EndAccept or EndReceive.
-            exitListener = true;
-            if (socketAccept != null)
-                socketAccept.Close();
+            // released and returns without calling EndAccept or EndReceive. The listener makes its
+            // socket under the same lock, so a socket not made yet is never made.
+            lock (lockSockets)
+            {
+                exitListener = true;
+                if (socketAccept != null)
+                    socketAccept.Close();
 
-            if (socket != null)
-                socket.Close();
+                if (socket != null)
+                    socket.Close();
+            }
 
             // Join blocks until the listener returns, so StopGrab must not run on the listener
             // thread itself.
@@ -231,16 +236,41 @@ namespace LogAnalyzer.Grabbers
             this.StopGrab();
         }
 
+        /// <summary>
+        /// Binds s to the configured address and port; a port already in use is reported in the
+        /// viewer, and the grabber doesn't start.
+        /// </summary>
+        private Boolean Bind(Socket s)
+        {
+            try
+            {
+                s.Bind(new IPEndPoint(IPAddress, PortNumber));
+                return (true);
+            }
+            catch (SocketException ex)
+            {
+                HandleNewString(">>> " + ex.Message + ", grabber didn't start!" + Environment.NewLine + Environment.NewLine);
+                return (false);
+            }
+        }
+
         private void Listener()
         {
             switch (Protocol)
             {
                 case Protocol.TCP:
-                    socketAccept = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-                    socketAccept.Bind(new IPEndPoint(IPAddress, PortNumber));
-                    // A backlog of 1: only one TCP sender is served at a time.
-                    socketAccept.Listen(1);
-                    IAsyncResult resU1 = socketAccept.BeginAccept(null, null);
+                    IAsyncResult resU1;
+                    lock (lockSockets)
+                    {
+                        if (exitListener)
+                            return;
+                        socketAccept = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+                        if (!Bind(socketAccept))
+                            return;
+                        // A backlog of 1: only one TCP sender is served at a time.
+                        socketAccept.Listen(1);
+                        resU1 = socketAccept.BeginAccept(null, null);
+                    }
                     // Blocks until a client connects or StopGrab closes the socket.
                     resU1.AsyncWaitHandle.WaitOne();
                     if (exitListener)
@@ -250,10 +280,11 @@ namespace LogAnalyzer.Grabbers
                     // refused until a new listener is started.
                     socketAccept.Close();
                     socketAccept = null;
+                    // A decoder for each client keeps the first bytes of a multi-byte character
+                    // split across two reads until the rest arrives.
+                    Decoder dec = enc.GetDecoder();
                     while (!exitListener)
                     {
-                        // Received bytes are decoded per chunk; a multi-byte character split
-                        // across two reads may not decode correctly.
                         byte[] buff1 = new byte[10240];
                         IAsyncResult resUR1 = socket.BeginReceive(buff1, 0, 10240, SocketFlags.None, null, null);
                         resUR1.AsyncWaitHandle.WaitOne();
@@ -264,14 +295,18 @@ namespace LogAnalyzer.Grabbers
                             m1 = socket.EndReceive(resUR1);
                         else
                             m1 = 0;
-                        // Zero bytes means the peer closed, so the base StartGrab starts a new
-                        // thread to accept the next client, and this thread ends.
+                        // Zero bytes means the peer closed, so its socket is closed, the base
+                        // StartGrab starts a new thread to accept the next client, and this
+                        // thread ends.
                         if (m1 > 0)
                         {
-                            HandleNewString(enc.GetString(buff1, 0, m1));
+                            char[] chars = new char[enc.GetMaxCharCount(m1)];
+                            HandleNewString(new string(chars, 0, dec.GetChars(buff1, 0, m1, chars, 0)));
                         }
                         else
                         {
+                            if (socket != null)
+                                socket.Close();
                             StartGrab();
                             return;
                         }
@@ -281,8 +316,14 @@ namespace LogAnalyzer.Grabbers
                 case Protocol.UDP:
                     // UDP keeps the socket bound; each datagram, up to 10240 bytes here, is
                     // handled as one chunk of text.
-                    socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                    socket.Bind(new IPEndPoint(IPAddress, PortNumber));
+                    lock (lockSockets)
+                    {
+                        if (exitListener)
+                            return;
+                        socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                        if (!Bind(socket))
+                            return;
+                    }
                     while (!exitListener)
                     {
                         byte[] buff1 = new byte[10240];
@@ -293,14 +334,16 @@ namespace LogAnalyzer.Grabbers
                         int m1 = 0;
                         if (socket != null)
                             m1 = socket.EndReceive(resUR1);
-                        // An empty datagram also reaches this branch and starts a new listener
-                        // thread through StartGrab.
+                        // An empty datagram also reaches this branch: the socket is closed, so
+                        // that the new listener thread that StartGrab starts can bind the port.
                         if (m1 > 0)
                         {
                             HandleNewString(enc.GetString(buff1, 0, m1));
                         }
                         else
                         {
+                            if (socket != null)
+                                socket.Close();
                             StartGrab();
                             return;
                         }
