@@ -44,7 +44,8 @@ namespace LogAnalyzer.Controls
         /// This delegate is used by the thread that handles the UI.
         /// </summary>
         /// <param name="s">Text to append to the widget.</param>
-        public delegate void AppendTextHandler(string s);
+        /// <param name="resetStyleBefore">Whether the style is reset before the filters apply.</param>
+        public delegate void AppendTextHandler(string s, bool resetStyleBefore);
         private SingleViewer _viewerContainer;
         private bool _disposing;
 
@@ -247,7 +248,7 @@ namespace LogAnalyzer.Controls
             if (this.InvokeRequired)
             {
                 // Text from a grabber thread is marshalled to the UI thread with both arguments.
-                this.BeginInvoke(new Action<string, bool>(AppendText), new object[] { s, resetStyleBefore });
+                this.BeginInvoke(new AppendTextHandler(AppendText), new object[] { s, resetStyleBefore });
                 return;
             }
 
