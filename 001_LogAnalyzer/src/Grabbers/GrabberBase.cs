@@ -71,11 +71,11 @@ namespace LogAnalyzer.Grabbers
                 // so every row passes until real filters exist.
                 if (grabFilters.Count == 0)
                 {
-                    GrabFilter pass_all_GrabFilter = new GrabFilter();
-                    pass_all_GrabFilter.QueryString = "*";
-                    pass_all_GrabFilter.MatchAction = GrabAction.Accept;
-                    pass_all_GrabFilter.AfterMatchAction = GrabAfterMatchAction.GoOn;
-                    grabFilters.Add(pass_all_GrabFilter);
+                    GrabFilter passAllGrabFilter = new GrabFilter();
+                    passAllGrabFilter.QueryString = "*";
+                    passAllGrabFilter.MatchAction = GrabAction.Accept;
+                    passAllGrabFilter.AfterMatchAction = GrabAfterMatchAction.GoOn;
+                    grabFilters.Add(passAllGrabFilter);
                 }
 
                 return (grabFilters);
@@ -267,40 +267,40 @@ namespace LogAnalyzer.Grabbers
 
 
             String filteredBuffer = "";
-            // This local shadows the field; it collects the unfiltered block, while this.buffer
-            // holds the unfinished tail.
-            String buffer = "";
+            // Collects the unfiltered block, while this.buffer holds the unfinished tail.
+            String unfilteredBuffer = "";
             this.buffer += s;
             int rowsBlockCounter = 0;
 
 
             // Only text up to the last newline is processed; a line without a terminator waits for
             // the next call.
-            int formerBufferPosition = this.buffer.LastIndexOf('\n');
-            if (formerBufferPosition == -1)
+            int lastNewLinePosition = this.buffer.LastIndexOf('\n');
+            if (lastNewLinePosition == -1)
                 return;
 
             // When the newline is the last character, nothing is left over and the buffer can be
             // emptied.
-            Boolean isLastStringReady = (formerBufferPosition == this.buffer.Length - 1) ? true : false;
-            // Cuts before the last '\n'. For "a\nb\nc", tempStr is "a\nb" and "c" stays buffered.
-            String tempStr = this.buffer.Substring(0, formerBufferPosition);
+            Boolean isLastStringReady = (lastNewLinePosition == this.buffer.Length - 1);
+            // Cuts before the last '\n'. For "a\nb\nc", completeRows is "a\nb" and "c" stays
+            // buffered.
+            String completeRows = this.buffer.Substring(0, lastNewLinePosition);
 
-            String[] pozivke = tempStr.Split(new char[] { '\n' });
+            String[] rows = completeRows.Split(new char[] { '\n' });
             if (isLastStringReady)
                 this.buffer = "";
             else
-                this.buffer = this.buffer.Substring(formerBufferPosition + 1);
+                this.buffer = this.buffer.Substring(lastNewLinePosition + 1);
 
 
             Boolean thisRowMatchAccept;
-            int currentRowLoopLengthChecker = -1;
-            foreach (String currentRowRaw in pozivke)
+            int currentRowIndex = -1;
+            foreach (String currentRowRaw in rows)
             {
                 // Strips the '\r' of CRLF input so filters see the bare line; rows are
                 // re-terminated with CRLF below.
                 string currentRow = currentRowRaw.TrimEnd(new char[] { '\r' });
-                currentRowLoopLengthChecker += 1;
+                currentRowIndex += 1;
                 thisRowMatchAccept = false;
                 foreach (GrabFilter grabFilter in GrabFilters)
                 {
@@ -330,16 +330,16 @@ namespace LogAnalyzer.Grabbers
 
                 currentRow += "\r\n";
                 rowsBlockCounter += 1;
-                buffer += currentRow;
+                unfilteredBuffer += currentRow;
                 if (thisRowMatchAccept)
                     filteredBuffer += currentRow;
 
                 // Flushes every 500 rows and at the last row. Example: 1200 rows give blocks of
                 // 500, 500 and 200.
-                if (rowsBlockCounter % FIRE_NEW_STRING_EVENT_MAX_ROWS_BLOCK_SIZE == 0 || currentRowLoopLengthChecker == pozivke.Length - 1)
+                if (rowsBlockCounter % FIRE_NEW_STRING_EVENT_MAX_ROWS_BLOCK_SIZE == 0 || currentRowIndex == rows.Length - 1)
                 {
-                    FireNewStringIncomingUnfiltered(buffer);
-                    buffer = "";
+                    FireNewStringIncomingUnfiltered(unfilteredBuffer);
+                    unfilteredBuffer = "";
                     // The filtered event is skipped when no row in the block was accepted, while
                     // the unfiltered event fires for every block.
                     if (filteredBuffer.Length > 0)
