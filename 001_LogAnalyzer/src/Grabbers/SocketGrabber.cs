@@ -259,7 +259,7 @@ namespace LogAnalyzer.Grabbers
             switch (Protocol)
             {
                 case Protocol.TCP:
-                    IAsyncResult resU1;
+                    IAsyncResult acceptResult;
                     lock (lockSockets)
                     {
                         if (exitListener)
@@ -269,13 +269,13 @@ namespace LogAnalyzer.Grabbers
                             return;
                         // A backlog of 1: only one TCP sender is served at a time.
                         socketAccept.Listen(1);
-                        resU1 = socketAccept.BeginAccept(null, null);
+                        acceptResult = socketAccept.BeginAccept(null, null);
                     }
                     // Blocks until a client connects or StopGrab closes the socket.
-                    resU1.AsyncWaitHandle.WaitOne();
+                    acceptResult.AsyncWaitHandle.WaitOne();
                     if (exitListener)
                         return;
-                    socket = socketAccept.EndAccept(resU1);
+                    socket = socketAccept.EndAccept(acceptResult);
                     // The listening socket is closed after one accept, so a second client is
                     // refused until a new listener is started.
                     socketAccept.Close();
@@ -285,23 +285,23 @@ namespace LogAnalyzer.Grabbers
                     Decoder dec = enc.GetDecoder();
                     while (!exitListener)
                     {
-                        byte[] buff1 = new byte[10240];
-                        IAsyncResult resUR1 = socket.BeginReceive(buff1, 0, 10240, SocketFlags.None, null, null);
-                        resUR1.AsyncWaitHandle.WaitOne();
+                        byte[] receiveBuffer = new byte[10240];
+                        IAsyncResult receiveResult = socket.BeginReceive(receiveBuffer, 0, 10240, SocketFlags.None, null, null);
+                        receiveResult.AsyncWaitHandle.WaitOne();
                         if (exitListener)
                             return;
-                        int m1;
+                        int bytesReceived;
                         if (socket != null)
-                            m1 = socket.EndReceive(resUR1);
+                            bytesReceived = socket.EndReceive(receiveResult);
                         else
-                            m1 = 0;
+                            bytesReceived = 0;
                         // Zero bytes means the peer closed, so its socket is closed, the base
                         // StartGrab starts a new thread to accept the next client, and this
                         // thread ends.
-                        if (m1 > 0)
+                        if (bytesReceived > 0)
                         {
-                            char[] chars = new char[enc.GetMaxCharCount(m1)];
-                            HandleNewString(new string(chars, 0, dec.GetChars(buff1, 0, m1, chars, 0)));
+                            char[] chars = new char[enc.GetMaxCharCount(bytesReceived)];
+                            HandleNewString(new string(chars, 0, dec.GetChars(receiveBuffer, 0, bytesReceived, chars, 0)));
                         }
                         else
                         {
@@ -326,19 +326,19 @@ namespace LogAnalyzer.Grabbers
                     }
                     while (!exitListener)
                     {
-                        byte[] buff1 = new byte[10240];
-                        IAsyncResult resUR1 = socket.BeginReceive(buff1, 0, 10240, SocketFlags.None, null, null);
-                        resUR1.AsyncWaitHandle.WaitOne();
+                        byte[] receiveBuffer = new byte[10240];
+                        IAsyncResult receiveResult = socket.BeginReceive(receiveBuffer, 0, 10240, SocketFlags.None, null, null);
+                        receiveResult.AsyncWaitHandle.WaitOne();
                         if (exitListener)
                             return;
-                        int m1 = 0;
+                        int bytesReceived = 0;
                         if (socket != null)
-                            m1 = socket.EndReceive(resUR1);
+                            bytesReceived = socket.EndReceive(receiveResult);
                         // An empty datagram also reaches this branch: the socket is closed, so
                         // that the new listener thread that StartGrab starts can bind the port.
-                        if (m1 > 0)
+                        if (bytesReceived > 0)
                         {
-                            HandleNewString(enc.GetString(buff1, 0, m1));
+                            HandleNewString(enc.GetString(receiveBuffer, 0, bytesReceived));
                         }
                         else
                         {
