@@ -81,11 +81,10 @@ namespace LogAnalyzer.Grabbers
 
             _choosenFileName = null;
 
-            String directory = "";
+            String filePath = "";
             if (File.Exists(FileName))
             {
-                // The variable holds the full file path despite its name.
-                directory = Path.GetFullPath(FileName);
+                filePath = Path.GetFullPath(FileName);
             }
             else if (Directory.Exists(FileName))
             {
@@ -93,8 +92,8 @@ namespace LogAnalyzer.Grabbers
                 {
                     if (fd.ShowDialog() == DialogResult.OK)
                     {
-                        directory = fd.FileName;
-                        _choosenFileName = new FileInfo(directory).Name;
+                        filePath = fd.FileName;
+                        _choosenFileName = new FileInfo(filePath).Name;
                     }
                     else
                     {
@@ -116,7 +115,7 @@ namespace LogAnalyzer.Grabbers
             // The file is opened with FileShare.ReadWrite so the program writing the log can keep
             // appending, and is read synchronously. An existing stream is reused and is not reopened.
             if (_fs == null)
-                _fs = new FileStream(directory, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1, false);
+                _fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 1, false);
             #endregion
 
             // Each start reads the tail again, capped at _firstReadBufferSize bytes.
@@ -152,9 +151,9 @@ namespace LogAnalyzer.Grabbers
             {
                 // Splits at the last directory separator so the watcher watches the folder
                 // filtered to that one file name.
-                int posSlashFile = directory.LastIndexOf(Path.DirectorySeparatorChar);
-                string fsDir = directory.Substring(0, posSlashFile);
-                string fsFilter = directory.Substring(posSlashFile+1);
+                int posSlashFile = filePath.LastIndexOf(Path.DirectorySeparatorChar);
+                string fsDir = filePath.Substring(0, posSlashFile);
+                string fsFilter = filePath.Substring(posSlashFile+1);
                 _fsWatcher = new FileSystemWatcher(fsDir, fsFilter);
                 _fsWatcher.NotifyFilter = NotifyFilters.Size;
                 _fsWatcher.EnableRaisingEvents = true;
@@ -168,7 +167,7 @@ namespace LogAnalyzer.Grabbers
         }
         #endregion
 
-    #region Property Directory
+    #region Property FileName
         private string FileName
         {
             get
@@ -267,7 +266,6 @@ namespace LogAnalyzer.Grabbers
 
         private string GetDiff()
         {
-            string retString = "";
             // A file shorter than the last offset is treated as truncated or rotated, so reading
             // starts again from the beginning.
             if (_fs.Length < _lastReadPosition)
@@ -300,9 +298,8 @@ namespace LogAnalyzer.Grabbers
             char[] chars = new char[_enc.GetMaxCharCount(nbBytesRead)];
             string str = new string(chars, 0, _decoder.GetChars(buff, 0, nbBytesRead, chars, 0));
             _lastReadPosition += nbBytesRead;
-            retString += str;
 
-            return retString;
+            return str;
         }
         #endregion
 
