@@ -266,15 +266,14 @@ namespace LogAnalyzer.Controls
                     return;
                 // Everything before the last "\n" is complete. For example a buffer of "a\nb\nc"
                 // gives "a\nb" here and keeps "c" for later.
-                string b = _buffer.Substring(0, lastIndex);
-                string[] rows = b.Split('\n');
+                string completeText = _buffer.Substring(0, lastIndex);
+                string[] rows = completeText.Split('\n');
                 string newText = "";
                 for (int i = 0; i < rows.Length; i++)
                 {
-                    string str = rows[i];
                     // Each complete row is written back with "\r\n" so every appended line ends
                     // with a line break.
-                    newText = newText + str + "\r\n";
+                    newText = newText + rows[i] + "\r\n";
                 }
                 // The selection is read before appending because RemoveOldLines may cut text from
                 // the front, which shifts every index down.
