@@ -328,10 +328,10 @@ namespace LogAnalyzer.Controls
             XmlNode nodeFilters = doc.CreateElement("filters");
             nodeViewer.AppendChild(nodeFilters);
             XmlNode nodeFilter;
-            foreach (DisplayFilter dispalyFilter in _displayFilters)
+            foreach (DisplayFilter displayFilter in _displayFilters)
             {
                 nodeFilter = doc.CreateElement("filter");
-                dispalyFilter.SaveConfig(nodeFilter);
+                displayFilter.SaveConfig(nodeFilter);
                 nodeFilters.AppendChild(nodeFilter);
             }
         }
@@ -391,13 +391,13 @@ namespace LogAnalyzer.Controls
                     // file is already there.
                     if (File.Exists(dlg.FileName))
                         File.Delete(dlg.FileName);
-                    using (StreamWriter writter = new StreamWriter(new FileStream(dlg.FileName, FileMode.CreateNew)))
+                    using (StreamWriter writer = new StreamWriter(new FileStream(dlg.FileName, FileMode.CreateNew)))
                     {
                         // Line endings are turned into "\r\n" on save, whether the box holds "\n"
                         // or "\r\n".
-                        writter.Write(this._rtb.Text.Replace("\r\n", "\n").Replace("\n", "\r\n"));
-                        writter.Flush();
-                        writter.Close();
+                        writer.Write(this._rtb.Text.Replace("\r\n", "\n").Replace("\n", "\r\n"));
+                        writer.Flush();
+                        writer.Close();
                     }
                 }
             }

@@ -395,12 +395,12 @@ namespace LogAnalyzer.Dialogs
 
     private void italianoToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SetNewUILanguege("IT");
+      SetNewUILanguage("IT");
     }
 
     private void englishToolStripMenuItem_Click(object sender, EventArgs e)
     {
-      SetNewUILanguege("EN");
+      SetNewUILanguage("EN");
     }
     #endregion
     #endregion
@@ -536,7 +536,7 @@ namespace LogAnalyzer.Dialogs
       RemoveFromViewerList(v);
     }
 
-    private void SetNewUILanguege(string language)
+    private void SetNewUILanguage(string language)
     {
       // Choosing the current language again changes nothing. Otherwise Current is rebuilt on its
       // next read.

@@ -34,7 +34,7 @@ namespace LogAnalyzer.Grabbers
         private FileStream _fs = null;
         private DateTime _lastUpdate = new DateTime(0);
 
-        private string _choosenFileName = null;
+        private string _chosenFileName = null;
 
         private Encoding _enc;
         private Decoder _decoder;
@@ -79,7 +79,7 @@ namespace LogAnalyzer.Grabbers
                 FireClearViewerEvent();
             }
 
-            _choosenFileName = null;
+            _chosenFileName = null;
 
             String filePath = "";
             if (File.Exists(FileName))
@@ -93,7 +93,7 @@ namespace LogAnalyzer.Grabbers
                     if (fd.ShowDialog() == DialogResult.OK)
                     {
                         filePath = fd.FileName;
-                        _choosenFileName = new FileInfo(filePath).Name;
+                        _chosenFileName = new FileInfo(filePath).Name;
                     }
                     else
                     {
@@ -313,11 +313,11 @@ namespace LogAnalyzer.Grabbers
         {
             get
             {
-                if (_choosenFileName != null)
+                if (_chosenFileName != null)
                 {
                     // In folder mode FileName is the folder, so the chosen file name is added to
                     // it for display.
-                    return Path.Combine(FileName, _choosenFileName);
+                    return Path.Combine(FileName, _chosenFileName);
                 }
                 else
                 {
