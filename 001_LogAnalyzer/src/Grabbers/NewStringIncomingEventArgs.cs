@@ -1,22 +1,19 @@
 namespace LogAnalyzer.Grabbers
 {
-	//
-	// Summary:
-	//     Provides data for the NewStringIncoming event.
+	/// <summary>
+	/// Provides data for the NewStringIncoming event.
+	/// </summary>
 	public class NewStringIncomingEventArgs
 	{
-		//
-		// Summary:
-		//     Contains incoming string.
+		/// <summary>
+		/// Contains incoming string.
+		/// </summary>
 		private string _incomingString = "";
 
-		//
-		// Summary:
-		//     Initializes a new instance of the NewStringIncomingEventArgs class.
-		//
-		// Parameters:
-		//   incomingString:
-		//     Incoming string.
+		/// <summary>
+		/// Initializes a new instance of the NewStringIncomingEventArgs class.
+		/// </summary>
+		/// <param name="incomingString">Incoming string.</param>
 		public NewStringIncomingEventArgs(string incomingString)
 		{
 			// Stored as given, so a null argument stays null; only the field initializer supplies
@@ -24,12 +21,10 @@ namespace LogAnalyzer.Grabbers
 			this._incomingString = incomingString;
 		}
 
-		//
-		// Summary:
-		//     Gets the incoming string.
-		//
-		// Returns:
-		//     The incoming string.
+		/// <summary>
+		/// Gets the incoming string.
+		/// </summary>
+		/// <value>The incoming string.</value>
 		public string IncomingString
 		{
 			get
