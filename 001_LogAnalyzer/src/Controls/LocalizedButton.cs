@@ -48,8 +48,7 @@ namespace LogAnalyzer.Controls
             set 
             {
                 _resourceName = value;
-                SetBaseText()
-                ;
+                SetBaseText();
             }
         }        
 

@@ -474,7 +474,6 @@ namespace LogAnalyzer.Dialogs
             SingleViewer[] v = _viewers.ToArray();
             foreach(SingleViewer x in v)
               x.Close();
-            v = null;
           }
 
 
