@@ -6,7 +6,7 @@ namespace LogAnalyzer
     #region Some enumerations
 
     /// <summary>
-    /// Legt fest, ob der <see cref="LogAnalyzer.Grabbers.Grabber"/> nach einer Übereinstimmung
+    /// Legt fest, ob der <see cref="LogAnalyzer.Grabbers.GrabberBase"/> nach einer Übereinstimmung
     /// weitermachen oder anhalten soll.
     /// </summary>
     public enum GrabAfterMatchAction
@@ -21,7 +21,7 @@ namespace LogAnalyzer
 
 
     /// <summary>
-    /// Legt fest, was der <see cref="LogAnalyzer.Grabbers.Grabber"/> übergestellten Objekten
+    /// Legt fest, was der <see cref="LogAnalyzer.Grabbers.GrabberBase"/> übergestellten Objekten
     /// welche übereinstimmen, anstellen soll.
     /// </summary>
     public enum GrabAction
@@ -81,13 +81,13 @@ namespace LogAnalyzer.Grabbers
 
     /// <summary>
     /// Stellt einen Delegaten dar, der aufgerufen wird, wenn der Anzeigebereich
-    /// eines <see cref="LogAnalyzer.Grabbers.Grabber"/> gelöscht werden soll.
+    /// eines <see cref="LogAnalyzer.Grabbers.GrabberBase"/> gelöscht werden soll.
     /// </summary>
     public delegate void ClearViewerHandler();
 
 
     /// <summary>
-    /// Stellt einen Delegaten dar, der aufgerufen wird, wenn ein <see cref="LogAnalyzer.Grabbers.Grabber"/>
+    /// Stellt einen Delegaten dar, der aufgerufen wird, wenn ein <see cref="LogAnalyzer.Grabbers.GrabberBase"/>
     /// einen String empfangen hat, der bestimmte Kriterien erfüllt.
     /// </summary>
     public delegate void NewStringIncomingHandler(
