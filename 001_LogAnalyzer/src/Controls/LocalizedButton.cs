@@ -56,7 +56,7 @@ namespace LogAnalyzer.Controls
         /// Hides the base Text; a non-empty value takes priority over ResourceName until it is
         /// cleared.
         /// </summary>
-        public string Text
+        public new string Text
         {
             get { return _text; }
             set

@@ -55,7 +55,7 @@ namespace LogAnalyzer.Controls
         /// <summary>
         /// Hides the base Text; a non-empty value here wins over ResourceName.
         /// </summary>
-        public string Text
+        public new string Text
         {
             get { return _text; }
             set
