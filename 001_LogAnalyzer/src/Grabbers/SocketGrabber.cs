@@ -54,7 +54,7 @@ namespace LogAnalyzer.Grabbers
         {
             get
             {
-                IPAddress ipAdr = IPAddress.Parse("0.0.0.0");
+                IPAddress ipAdr = IPAddress.Any;
                 if (this.Config.ContainsKey("socketGrabber.ipAddress"))
                     ipAdr = IPAddress.Parse(this.Config["socketGrabber.ipAddress"]);
                 return (ipAdr);
