@@ -40,9 +40,9 @@ namespace Uninstaller {
                 // The record sits beside the executable, so prepare, unprepare and removal must
                 // all run from the same folder.
                 var productCodeFile = Path.Combine(Application.StartupPath, PRODUCT_CODE_FILE);
-                using (var ps = new StreamWriter(productCodeFile)) {
-                    ps.WriteLine(productCode);
-                    ps.Flush();
+                using (var writer = new StreamWriter(productCodeFile)) {
+                    writer.WriteLine(productCode);
+                    writer.Flush();
                 }
             } catch (Exception ex) {
                 MessageBox.Show(String.Format("Exception preparing uninstall:\r\n\r\n[{0}]\r\n{1}", ex.GetType(), ex.Message), "Log Analyzer Install", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -63,10 +63,10 @@ namespace Uninstaller {
             try {
                 var productCodeFile = Path.Combine(Application.StartupPath, PRODUCT_CODE_FILE);
                 String productCode = null;
-                using (var ps = new StreamReader(productCodeFile)) {
+                using (var reader = new StreamReader(productCodeFile)) {
                     // Only the first line is read, matching the single WriteLine in
                     // PrepareUninstall.
-                    productCode = ps.ReadLine();
+                    productCode = reader.ReadLine();
                 }
 
                 // The full System folder path is used rather than a search of PATH.
